@@ -1,0 +1,64 @@
+using System;
+using TrackIt.Core.Credential;
+using TrackIt.Framework.ErrorHandling;
+using TrackIt.Utility.Common;
+
+namespace TrackIt.Core.SystemHealth.SystemHealthImpl
+{
+    static class InterceptorHelper
+    {
+        static object _interceptorCreationLock = new object();
+        private static Type _interceptorClassReflectedType;
+        private static bool _interceptorClassInitialized = false;
+
+        public static SystemHealthInterceptor GetInterceptorInstance()
+        {
+            SystemHealthInterceptor interceptorInstance = null;
+            string interceptorClass;
+
+            if (!_interceptorClassInitialized)
+            {
+                lock (_interceptorCreationLock)
+                {
+                    if (!_interceptorClassInitialized)
+                    {
+                        _interceptorClassInitialized = true;
+                        try
+                        {
+                            interceptorClass = null;
+                            interceptorClass = SystemHealth.ConfigurationManager.DeploymentSpec.InterceptorClass;
+
+                            if (ValueUtility.IsNotEmptyOrNullString(interceptorClass))
+                            {
+                                _interceptorClassReflectedType = Type.GetType(interceptorClass);
+                                if (_interceptorClassReflectedType == null)
+                                {
+                                    throw new SystemHealthException(ErrorCode.ComponentInitializationError, "Service Interceptor type: " + interceptorClass);
+                                }
+                            }
+                        }
+                        catch (BaseException)
+                        {
+                            throw;
+                        }
+                        catch (Exception ex)
+                        {
+                            throw new SystemHealthException(ex, ErrorCode.ComponentInitializationError, "Service Interceptor");
+                        }
+                    }
+                }
+            }
+
+            if (_interceptorClassReflectedType != null)
+            {
+                interceptorInstance = (SystemHealthInterceptor)Activator.CreateInstance(_interceptorClassReflectedType);
+            }
+            else
+            {
+                interceptorInstance = new SystemHealthInterceptor();
+            }
+
+            return interceptorInstance;
+        }        
+    }
+}
