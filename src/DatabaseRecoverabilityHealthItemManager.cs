@@ -1,6 +1,5 @@
 using TrackIt.Core.BOM.SystemHealth;
 using TrackIt.Core.Configuration;
-using TrackIt.Core.DAO.Query;
 using TrackIt.Core.DataAccess;
 using TrackIt.Deployment;
 using TrackIt.Deployment.Common;
@@ -49,7 +48,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
 
         // The configuration is disposed once the deployment values are read, so open it only for
         // that step.
-        using (Configuration configuration = ConfigurationFactory.GetInstance())
+        using (Configuration.Configuration configuration = ConfigurationFactory.GetInstance())
         {
             deploymentValues = configuration.GetProductDeploymentValues();
         }
@@ -111,7 +110,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
     {
         bool isSupported = false;
 
-        using (Configuration configuration = ConfigurationFactory.GetInstance())
+        using (Configuration.Configuration configuration = ConfigurationFactory.GetInstance())
         {
           DeploymentValues deploymentValues = configuration.GetProductDeploymentValues();
           isSupported = deploymentValues.DatabaseType == TargetDBMS.SqlServer;

@@ -1,6 +1,5 @@
 using System;
 using TrackIt.Core.BOM.SystemHealth;
-using TrackIt.Core.BOM.User;
 using TrackIt.Core.Configuration;
 using TrackIt.Core.Credential;
 using TrackIt.Core.ServiceManagement;
@@ -62,7 +61,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
       // Calls GetAll with the monitor credentials before the monitoring cycles start.
       HealthItemManagerFactory.GetAll(Credentials);
 
-      using (Configuration configuration = ConfigurationFactory.GetInstance())
+      using (Configuration.Configuration configuration = ConfigurationFactory.GetInstance())
       {
         // Points the system health configuration locator at the health item configuration section
         // before any cycle starts.

@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM.SystemLog
+{
+    public enum EventType
+    {
+        SystemDataChanged
+    }
+}

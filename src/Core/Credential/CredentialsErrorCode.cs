@@ -1,0 +1,7 @@
+namespace TrackIt.Core.Credential
+{
+    public enum CredentialsErrorCode
+    {
+        NoCredentialsInContext
+    }
+}

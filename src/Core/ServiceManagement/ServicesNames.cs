@@ -1,0 +1,7 @@
+namespace TrackIt.Core.ServiceManagement
+{
+    public static class ServicesNames
+    {
+        public const string SystemHealthMonitor = "SystemHealthMonitor";
+    }
+}

@@ -1,0 +1,8 @@
+namespace TrackIt.Deployment.Common
+{
+    public enum TargetDBMS
+    {
+        SqlServer,
+        Oracle
+    }
+}

@@ -1,0 +1,9 @@
+namespace TrackIt.Framework.Component
+{
+    public enum ComponentInstanceType
+    {
+        Local,
+        Remote,
+        RemotingInstance
+    }
+}

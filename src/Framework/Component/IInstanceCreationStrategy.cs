@@ -1,0 +1,7 @@
+namespace TrackIt.Framework.Component
+{
+    public interface IInstanceCreationStrategy
+    {
+        object GetInstance(string className);
+    }
+}

@@ -1,0 +1,8 @@
+namespace TrackIt.Framework.ErrorHandling
+{
+    public enum ErrorCode
+    {
+        InvalidConfigurationValue,
+        ComponentInitializationError
+    }
+}
