@@ -25,11 +25,6 @@ namespace TrackIt.Core.BOM
             _substitutions = substitutions;
         }
 
-        public int MetadataId
-        {
-            get { return _metadataId; }
-        }
-
         public override string ToString()
         {
             return String.Format(Templates.Value[_metadataId], _substitutions);
