@@ -1,4 +1,6 @@
 using System;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Http;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Security;
@@ -16,6 +18,10 @@ namespace TrackIt.Core.SystemHealth.Example
 
         private static int Main(string[] args)
         {
+            // Over http the service reads binary messages only; the default http client channel sends SOAP.
+            ChannelServices.RegisterChannel(new HttpClientChannel((string)null, new BinaryClientFormatterSinkProvider()), false);
+            // Mono's http client keeps earlier calls' connections open, and allows two per host by default.
+            System.Net.ServicePointManager.DefaultConnectionLimit = 100;
             try
             {
                 SecurityCredentials credentials;

@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using System.IO;
 using TrackIt.Core.DataAccess;
 using TrackIt.Framework.Component;
 using Xunit;
@@ -87,6 +89,31 @@ namespace TrackIt.Core.SystemHealth.Tests
                 Assert.Throws<SystemHealthException>(() => instance.GetHealthItemSupportArticleUrl(""));
                 Assert.Throws<SystemHealthException>(() => instance.GetHealthItemSupportArticleUrl("database recoverability"));
             }
+        }
+
+        [Fact]
+        public void ReinitializeReachesTheImplementationAndTheComponentStillAnswers()
+        {
+            TestService.Seed();
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                TestService.EnsureStarted().Reinitialize(null);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("Reinitializing SystemHealth Service...", output.ToString());
+            using (SystemHealth instance = SystemHealthFactory.GetInstance(TestService.Credentials))
+            {
+                Assert.Equal("https://support.example.com/articles/database-index-health", instance.GetHealthItemSupportArticleUrl("Database Index"));
+                instance.MonitorSystemHealth();
+            }
+            Assert.Equal("Normal", TestService.HealthItemRow(1)["StatusType"]);
         }
 
         [Fact]
