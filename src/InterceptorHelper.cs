@@ -22,7 +22,6 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                 {
                     if (!_interceptorClassInitialized)
                     {
-                        _interceptorClassInitialized = true;
                         try
                         {
                             interceptorClass = null;
@@ -45,6 +44,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                         {
                             throw new SystemHealthException(ex, ErrorCode.ComponentInitializationError, "Service Interceptor");
                         }
+                        _interceptorClassInitialized = true;
                     }
                 }
             }

@@ -189,7 +189,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                         properties["port"] = RemotingPort.ToString();
 
                         IDictionary formatterProperties = new Hashtable();
-                        formatterProperties["typeFilterLevel"] = "Full";
+                        formatterProperties["typeFilterLevel"] = "Low";
 
                         if (isTCPChannel)
                         {

@@ -292,10 +292,9 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
         private SystemHealthImpl GetImplementationInstance()
         {
             SystemHealthImpl impl = null;
-            // creationType is set only by the thread that resolves the strategy. Later calls leave
-            // the default value, so CreationStrategyType on later instances is the enum default,
-            // which decides whether SystemHealthSecure.Dispose tears the instance down.
-            InstanceCreationStrategyType creationType = default(InstanceCreationStrategyType);
+            // CreationStrategyType, read here for every instance, decides whether
+            // SystemHealthSecure.Dispose tears the instance down.
+            InstanceCreationStrategyType creationType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
             if (IsCreationStrategyInitialized == false)
             {
@@ -305,7 +304,6 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                     {
                         // Get access on how the class needs to be created
                         ImplementationClassName = ConfigurationManager.DeploymentSpec.ImplementationClass;
-                        creationType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
                         // Get Creation Strategy
                         ConfigurationSection section = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();

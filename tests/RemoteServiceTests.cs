@@ -1,3 +1,5 @@
+using System;
+using System.Security;
 using System.Threading;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.SystemHealth.SystemHealthImpl;
@@ -45,6 +47,17 @@ namespace TrackIt.Core.SystemHealth.Tests
                 Assert.Equal("Disabled", TestService.HealthItemRow(2)["StatusType"]);
                 Assert.Equal(2, TestService.SystemLogCount());
             }
+        }
+
+        [Fact]
+        public void ServiceTakesNoReferenceToACallersObject()
+        {
+            SystemHealthRemoteProxy proxy = (SystemHealthRemoteProxy)Activator.GetObject(typeof(SystemHealthRemoteProxy), new RemotingHelper().GetRemoteURI());
+            Assert.Throws<SecurityException>(() => proxy.OnReinit(new CallerObject()));
+        }
+
+        private sealed class CallerObject : MarshalByRefObject
+        {
         }
 
         [Fact]
