@@ -24,7 +24,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
         private const int DatabaseIndexHealthItemNameMetadataId = 7311;
         private const int HealthyStatusDescriptionMetadataId = 7312;
         private const int UnhealthyStatusDescriptionMetadataId = 7313;
-        private const int StatusDetailsDetailsMetadataId = 7314;
+        private const int StatusDetailsMetadataId = 7314;
 
         /// <summary>
         /// Fallback when the "TableNames" property is not set. Entries are split on commas only, so
@@ -72,38 +72,24 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
             // after that.
             using (Configuration.Configuration configuration = ConfigurationFactory.GetInstance())
                 targetDBInfo = configuration.GetProductDeploymentValues();
-            {
-                string[] tableNames = this.GetTableNames();
-                SqlIndexFragmentationInfoQuery qq = new SqlIndexFragmentationInfoQuery(tableNames);
-                {
-                    SystemDeployment systemDeployment = new SystemDeployment();
-                    {
-                        ICollection<SqlIndexFragmentationInfo> sqlIndexFragmentationInfos = systemDeployment.QueryMetadata<ICollection<SqlIndexFragmentationInfo>>(targetDBInfo, qq);
-                        {
-                            bool unhealthyFragmentationExists = this.IsFragmentationUnhealthy(sqlIndexFragmentationInfos);
-                            {
-                                // The statistics query runs even when fragmentation is already
-                                // unhealthy, because its flags feed the status details as well as
-                                // the verdict.
-                                SqlStatisticsInfo sqlStatisticsInfo = systemDeployment.QueryMetadata<SqlStatisticsInfo>(targetDBInfo, new SqlStatisticsInfoQuery());
-                                {
-                                    bool isHealthyInterim = !unhealthyFragmentationExists
-                                                            && sqlStatisticsInfo.AutoCreateStatisticsEnabled
-                                                            && sqlStatisticsInfo.AutoUpdateStatisticsEnabled;
-                                    {
-                                        LocalizedString statusDetails = this.BuildStatusDetails(sqlStatisticsInfo, sqlIndexFragmentationInfos);
-                                        if (isHealthyInterim)
-                                            healthStatus = this.BuildHealthyStatus(statusDetails);
-                                        else
-                                            healthStatus = this.BuildUnhealthyStatus(statusDetails);
-                                        return healthStatus;
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-            }
+
+            string[] tableNames = this.GetTableNames();
+            SqlIndexFragmentationInfoQuery query = new SqlIndexFragmentationInfoQuery(tableNames);
+            SystemDeployment systemDeployment = new SystemDeployment();
+            ICollection<SqlIndexFragmentationInfo> sqlIndexFragmentationInfos = systemDeployment.QueryMetadata<ICollection<SqlIndexFragmentationInfo>>(targetDBInfo, query);
+            bool unhealthyFragmentationExists = this.IsFragmentationUnhealthy(sqlIndexFragmentationInfos);
+            // The statistics query runs even when fragmentation is already unhealthy, because its
+            // flags feed the status details as well as the verdict.
+            SqlStatisticsInfo sqlStatisticsInfo = systemDeployment.QueryMetadata<SqlStatisticsInfo>(targetDBInfo, new SqlStatisticsInfoQuery());
+            bool isHealthy = !unhealthyFragmentationExists
+                             && sqlStatisticsInfo.AutoCreateStatisticsEnabled
+                             && sqlStatisticsInfo.AutoUpdateStatisticsEnabled;
+            LocalizedString statusDetails = this.BuildStatusDetails(sqlStatisticsInfo, sqlIndexFragmentationInfos);
+            if (isHealthy)
+                healthStatus = this.BuildHealthyStatus(statusDetails);
+            else
+                healthStatus = this.BuildUnhealthyStatus(statusDetails);
+            return healthStatus;
         }
 
         protected override LocalizedStringWithNoSubstitutions GetHealthyStatusDescription()
@@ -149,7 +135,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
         /// </summary>
         private bool IsFragmentationUnhealthy(ICollection<SqlIndexFragmentationInfo> sqlIndexFragmentationInfos)
         {
-            bool unhealthFragmentationFound = false;
+            bool unhealthyFragmentationFound = false;
             // Thresholds are re-read from the item properties on each evaluation, so property
             // changes take effect without a restart.
             int fragmentationThreshold = this.GetProperty<int>(DatabaseIndexHealthItemManager.FragmentationThresholdKey, DefaultFragmentationThreshold);
@@ -159,19 +145,19 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                 if (sqlIndexFragmentationInfo.Fragmentation > fragmentationThreshold
                     && sqlIndexFragmentationInfo.Pages > pageCountThreshold)
                 {
-                    unhealthFragmentationFound = true;
+                    unhealthyFragmentationFound = true;
                     break;
                 }
             }
-            return unhealthFragmentationFound;
+            return unhealthyFragmentationFound;
         }
 
         private LocalizedString BuildStatusDetails(SqlStatisticsInfo sqlStatisticsInfo, ICollection<SqlIndexFragmentationInfo> sqlIndexFragmentationInfos)
         {
             string formattedFragmentation = this.BuildFormattedFragmentation(sqlIndexFragmentationInfos);
-            // The argument order must match placeholders {0} to {4} in the localized template with
-            // id 7314. Reordering them silently misplaces the values in the text.
-            SystemLogLocalizedString statusDetails = new SystemLogLocalizedString(DatabaseIndexHealthItemManager.StatusDetailsDetailsMetadataId, 
+            // The argument order must match placeholders {0} to {4} in the localized template
+            // StatusDetailsMetadataId. Reordering them silently misplaces the values in the text.
+            SystemLogLocalizedString statusDetails = new SystemLogLocalizedString(DatabaseIndexHealthItemManager.StatusDetailsMetadataId, 
                                                                                   // {0} = formatted fragmentation
                                                                                   formattedFragmentation,
                                                                                   // {1} = autoCreateStatistics
