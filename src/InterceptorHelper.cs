@@ -24,7 +24,6 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                     {
                         try
                         {
-                            interceptorClass = null;
                             interceptorClass = SystemHealth.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
                             if (ValueUtility.IsNotEmptyOrNullString(interceptorClass))

@@ -53,9 +53,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
             {
                 if (_remotingPort <= 0)
                 {
-                    string remotingPortValueString = "";
-
-                    remotingPortValueString = DeploymentSpec.RemotingPort.ToString();
+                    string remotingPortValueString = DeploymentSpec.RemotingPort.ToString();
 
                     try
                     {

@@ -323,7 +323,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
         {
             try
             {
-                _credentials = (TrackIt.Core.Credential.SecurityCredentials)initData;
+                _credentials = (SecurityCredentials)initData;
                 OnRegister();
             }
             catch (BaseException)

@@ -123,7 +123,7 @@ namespace TrackIt.Core.SystemHealth.SystemHealthImpl
                     instance.OnRegister();
                 }
 
-                message = String.Format("*** Successfully started SystemHealth Service");
+                message = "*** Successfully started SystemHealth Service";
                 ConfigurationLog.Info(message);
 
                 IsRunning = true;
